@@ -158,6 +158,18 @@ namespace AldeNo
         }
 
         /// <summary>
+        /// Deletes the old files of each file appender that log4net was configured with.
+        /// </summary>
+        public void CleanUp(DateTime date)
+        {
+            Hierarchy hierarchy = (Hierarchy)this._Log.Logger.Repository;
+            foreach (FileAppender appender in hierarchy.GetAppenders().OfType<FileAppender>())
+            {
+                CleanUp(Path.GetDirectoryName(appender.File), Path.GetFileNameWithoutExtension(appender.File), date);
+            }
+        }
+
+        /// <summary>
         /// A missing directory is a no-op. Files starting with the prefix and last written strictly
         /// before the date are deleted. A failing delete throws and stops the remaining deletions.
         /// </summary>
