@@ -162,8 +162,7 @@ namespace AldeNo
         /// </summary>
         public void CleanUp(DateTime date)
         {
-            Hierarchy hierarchy = (Hierarchy)this._Log.Logger.Repository;
-            foreach (FileAppender appender in hierarchy.GetAppenders().OfType<FileAppender>())
+            foreach (FileAppender appender in this._Log.Logger.Repository.GetAppenders().OfType<FileAppender>())
             {
                 CleanUp(Path.GetDirectoryName(appender.File), Path.GetFileNameWithoutExtension(appender.File), date);
             }
