@@ -19,6 +19,7 @@ namespace AldeNo
         /// </summary>
         private const int Live = 4;
         private static Logger _Instance = null;
+        private static readonly object _InstanceLock = new object();
         private const string NormalLogFileExtension = ".log";
         private const string EncryptionLogFileExtension = ".logx";
 
@@ -43,6 +44,13 @@ namespace AldeNo
         public static void Configure(bool useEncryption)
         {
             UseEncryption = useEncryption;
+
+            // 이미 만든 로거가 있으면 파일 확장자를 다시 정하고 Config 를 다시 읽음
+            if (_Instance != null)
+            {
+                GlobalContext.Properties["LogFileExtension"] = _Instance.GetLogFileExtension();
+                XmlConfigurator.Configure(new FileInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "AldeNo.xml")));
+            }
         }
 
         public Logger()
@@ -73,12 +81,15 @@ namespace AldeNo
             get
             {
                 // The instance is created on first access and cached, so the config and clean-up
-                // run once per cached instance.
-                Logger logger = _Instance ?? new Logger();
+                // run once, even when several threads ask for it at the same time.
+                lock (_InstanceLock)
+                {
+                    Logger logger = _Instance ?? new Logger();
 
-                _Instance = logger;
+                    _Instance = logger;
 
-                return logger;
+                    return logger;
+                }
             }
         }
 
@@ -142,8 +153,8 @@ namespace AldeNo
             // [StockList.Adjust                      ][59  ] message test message test 
             string normalmsg = string.Format("[{0,-40}][{1,-4}] {2}", className, lineNumber, message);
 
-            // This is checked on every call, but the file extension was fixed when the instance
-            // was built. Calling Configure later can put plain lines into a .logx file.
+            // This is checked on every call. Configure also changes the file extension of a built
+            // instance, so plain lines go to a .log file.
             if (!UseEncryption)
                 return normalmsg;
 
