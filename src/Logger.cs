@@ -201,13 +201,13 @@ namespace AldeNo
                 return;
             }
 
-            var deleteFiles = from @file in logdi.GetFiles(logPrefix + "*.*")
-                              where @file.LastWriteTime < date
-                              select @file;
+            var deleteFiles = from file in logdi.GetFiles(logPrefix + "*.*")
+                              where file.LastWriteTime < date
+                              select file;
 
-            foreach (var @file in deleteFiles)
+            foreach (var file in deleteFiles)
             {
-                @file.Delete();
+                file.Delete();
             }
         }
 
