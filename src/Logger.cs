@@ -84,11 +84,7 @@ namespace AldeNo
                 // run once, even when several threads ask for it at the same time.
                 lock (_InstanceLock)
                 {
-                    Logger logger = _Instance ?? new Logger();
-
-                    _Instance = logger;
-
-                    return logger;
+                    return _Instance ??= new Logger();
                 }
             }
         }
