@@ -54,26 +54,26 @@ namespace AldeNo
                 string encryptStr = string.Empty;
                 // UTF-16 uses two bytes per character, so each block holds 43 characters.
                 byte[] byteText = _ByteConverter.GetBytes(msg);
-                byte[] byteEncrypted = new byte[_EncryptableBytes];
+                byte[] byteBlock = new byte[_EncryptableBytes];
                 int fullChunks = byteText.Length / _EncryptableBytes;
                 int remainBytelength = byteText.Length % _EncryptableBytes;
 
                 for (int x = 0; x < fullChunks; x++)
                 {
-                    Buffer.BlockCopy(byteText, _EncryptableBytes * x, byteEncrypted, 0, _EncryptableBytes);
+                    Buffer.BlockCopy(byteText, _EncryptableBytes * x, byteBlock, 0, _EncryptableBytes);
                     // Each block encrypts to 128 bytes, or 172 Base64 characters, joined with no
                     // separator. A reader splits the text every 172 characters. A 100-character
                     // message is 200 bytes: 2 full blocks plus 28 bytes, giving 516 characters.
-                    encryptStr = encryptStr + Convert.ToBase64String(_RSA.Encrypt(byteEncrypted, _DoOAEPPadding));
+                    encryptStr = encryptStr + Convert.ToBase64String(_RSA.Encrypt(byteBlock, _DoOAEPPadding));
                 }
                 // An empty message yields an empty string.
                 if (remainBytelength <= 0)
                     return encryptStr;
 
-                byteEncrypted = new byte[remainBytelength];
-                Buffer.BlockCopy(byteText, _EncryptableBytes * fullChunks, byteEncrypted, 0, remainBytelength);
+                byteBlock = new byte[remainBytelength];
+                Buffer.BlockCopy(byteText, _EncryptableBytes * fullChunks, byteBlock, 0, remainBytelength);
                 encryptStr = encryptStr + Convert.ToBase64String(
-                    _RSA.Encrypt(byteEncrypted, _DoOAEPPadding));
+                    _RSA.Encrypt(byteBlock, _DoOAEPPadding));
 
                 return encryptStr;
             }
